@@ -42,10 +42,10 @@ public class Player : Character
         }
 
         var seman = GetSEMan();
-        if (InShelter())
-            seman.AddStatusEffect(new SE_Cozy());
-        else
+        if (!InShelter())
             seman.RemoveStatusEffect(SEMan.s_statusEffectResting);
+        else if (!seman.HaveStatusEffect(SEMan.s_statusEffectResting))
+            seman.AddStatusEffect(new SE_Cozy());
 
         seman.Update(dt);
     }
