@@ -5,7 +5,7 @@ using System.Reflection.Emit;
 using HarmonyLib;
 
 /// <summary>
-/// 1) La frequence du calcul d'abri.
+/// La frequence du calcul d'abri.
 ///
 /// Le jeu recalcule ce que "le joueur est-il a l'abri" toutes les secondes : le seuil
 /// de 1f est cable en dur dans UpdateCover.
