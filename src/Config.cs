@@ -1,6 +1,5 @@
 namespace LiveComfort;
 using BepInEx.Configuration;
-using UnityEngine;
 
 public enum ReactivityMode
 {
